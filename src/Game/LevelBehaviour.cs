@@ -256,8 +256,9 @@ namespace Dravidor.HungrySnake.Game {
             DestroyCurrentWord();
             DestroyObstacles();
             DestroyPickups();
-            // Determine if simulation is complete
-            if (_currentLevel + 1 >= _levels.Length) {
+            // Determine if simulation is complete: levels are numbered from 1, so the last
+            // descriptor's level is _levels.Length
+            if (_currentLevel >= _levels.Length) {
                 GameManager.Instance.CompleteSimulation();
                 yield break;
             }
