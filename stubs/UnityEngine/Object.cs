@@ -7,9 +7,15 @@ namespace UnityEngine
 
     public class Object
     {
-        public string name;
+        private string _name;
 
         internal bool destroyed;
+
+        public virtual string name
+        {
+            get { return _name; }
+            set { _name = value; }
+        }
 
         public static bool operator ==(Object a, Object b)
         {
@@ -136,6 +142,13 @@ namespace UnityEngine
         internal GameObject owner;
 
         public GameObject gameObject => owner;
+
+        /// <summary>The name of its object.</summary>
+        public override string name
+        {
+            get { return owner.name; }
+            set { owner.name = value; }
+        }
 
         public Transform transform => owner.transform;
 
