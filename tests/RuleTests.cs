@@ -40,6 +40,16 @@ namespace Dravidor.HungrySnake.Tests
         }
 
         [Fact]
+        public void NoGameManagerAndAFalsePickupFailLoudly()
+        {
+            Play.Load(0);
+            Assert.Throws<UnityException>(() => GameManager.Instance);
+            GameManager game = Play.Started();
+            CharacterBehaviour wrong = Play.Group("Random Characters")[0].GetComponent<CharacterBehaviour>();
+            Assert.Throws<UnityException>(() => game.Level.PickupCharacter(wrong));
+        }
+
+        [Fact]
         public void ObstacleAndClownCostALifeToo()
         {
             foreach (int level in new[] { 1, 2 })
