@@ -80,10 +80,11 @@ namespace Dravidor.HungrySnake.Example
 
         private static bool TryPoint(string[] args, out Vector2 point)
         {
-            bool valid = args.Length == 3
-                & float.TryParse(args.Length == 3 ? args[1] : null, NumberStyles.Float, CultureInfo.InvariantCulture, out point.x)
-                & float.TryParse(args.Length == 3 ? args[2] : null, NumberStyles.Float, CultureInfo.InvariantCulture, out point.y);
-            return valid && Camera.main != null;
+            point = Vector2.zero;
+            return args.Length == 3
+                && float.TryParse(args[1], NumberStyles.Float, CultureInfo.InvariantCulture, out point.x)
+                && float.TryParse(args[2], NumberStyles.Float, CultureInfo.InvariantCulture, out point.y)
+                && Camera.main != null;
         }
 
         /// <summary>Prints as they happen the game's own events.</summary>
@@ -130,7 +131,11 @@ namespace Dravidor.HungrySnake.Example
                 for (int i = 0; i < level.transform.childCount; i++)
                 {
                     Transform group = level.transform.GetChild(i);
-                    for (int j = 0; j < group.childCount && group.name != "Current Word"; j++)
+                    if (group.name == "Current Word")
+                    {
+                        continue;
+                    }
+                    for (int j = 0; j < group.childCount; j++)
                     {
                         Console.WriteLine("{0} at {1}", Describe(group.GetChild(j).gameObject), (Vector2)group.GetChild(j).position);
                     }

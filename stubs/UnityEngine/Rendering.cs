@@ -9,9 +9,9 @@ namespace UnityEngine
     {
         public float orthographicSize { get; set; } = 5f;
 
-        public int pixelWidth { get; set; } = 1600;
+        public int pixelWidth { get; } = 1600;
 
-        public int pixelHeight { get; set; } = 900;
+        public int pixelHeight { get; } = 900;
 
         public float aspect => (float)pixelWidth / pixelHeight;
 
@@ -60,37 +60,23 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
     }
 
-    public class Renderer : Component
+    public sealed class SpriteRenderer : Component
     {
         private Material _material;
+
+        public Sprite sprite { get; set; }
+
+        public Color color { get; set; } = Color.white;
 
         public int sortingOrder { get; set; }
 
         public string sortingLayerName { get; set; } = "Default";
 
         /// <summary>The renderer's own material, made on first use.</summary>
-        public Material material
-        {
-            get { return _material ?? (_material = new Material()); }
-            set { _material = value; }
-        }
-
-        public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
-
-        internal override void ResetForClone()
-        {
-            _material = null;
-        }
-    }
-
-    public sealed class SpriteRenderer : Renderer
-    {
-        public Sprite sprite { get; set; }
-
-        public Color color { get; set; } = Color.white;
+        public Material material => _material ?? (_material = new Material());
 
         /// <summary>The sprite's size times the lossy scale, around the position.</summary>
-        public override Bounds bounds
+        public Bounds bounds
         {
             get
             {
@@ -98,6 +84,11 @@ namespace UnityEngine
                 Vector3 s = transform.lossyScale;
                 return new Bounds(transform.position, new Vector3(Mathf.Abs(size.x * s.x), Mathf.Abs(size.y * s.y), Mathf.Abs(size.z * s.z)));
             }
+        }
+
+        internal override void ResetForClone()
+        {
+            _material = null;
         }
     }
 
@@ -157,9 +148,9 @@ namespace UnityEngine
             this.value = value;
         }
 
-        public float time { get; set; }
+        public float time { get; }
 
-        public float value { get; set; }
+        public float value { get; }
     }
 
     /// <summary>Linear between its keys, held flat outside them.</summary>

@@ -20,11 +20,7 @@ namespace UnityEngine
         {
         }
 
-        public Transform parent
-        {
-            get { return _parent; }
-            set { SetParent(value); }
-        }
+        public Transform parent => _parent;
 
         public int childCount => _children.Count;
 
