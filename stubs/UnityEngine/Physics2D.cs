@@ -180,6 +180,7 @@ namespace UnityEngine
                 }
             }
             List<Collider2D> live = PlayerLoop.colliders.FindAll(c => c.Live);
+            List<Rigidbody2D> liveBodies = live.ConvertAll(c => c.Body);
             HashSet<(Collider2D, Collider2D)> touching = new HashSet<(Collider2D, Collider2D)>();
             for (int i = 0; i < live.Count; i++)
             {
@@ -191,8 +192,8 @@ namespace UnityEngine
                     {
                         continue;
                     }
-                    Rigidbody2D bodyA = a.Body;
-                    Rigidbody2D bodyB = b.Body;
+                    Rigidbody2D bodyA = liveBodies[i];
+                    Rigidbody2D bodyB = liveBodies[j];
                     bool movesA = bodyA != null && !bodyA.isKinematic;
                     bool movesB = bodyB != null && !bodyB.isKinematic;
                     if ((bodyA != null && bodyA == bodyB) || !(movesA || movesB) || !Touches(a, b, out Vector2 normal, out float depth))
