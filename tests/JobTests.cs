@@ -198,6 +198,19 @@ namespace Dravidor.HungrySnake.Tests
         }
 
         [Fact]
+        public void ResetBeforeTheFirstFrameStillLetsANewGameStart()
+        {
+            Play.Load(1);
+            GameManager game = GameManager.Instance;
+            game.StartSimulation();
+            game.ResetSimulation();
+            game.StartSimulation();
+            Scenes.Wait(0.5f);
+            Assert.Equal(1, game.Level.CurrentLevel);
+            Assert.NotEqual(new Vector3(0, -3.5f, 0), Play.Snake.transform.position);
+        }
+
+        [Fact]
         public void NorwegianTakesOverFromTheNextLevel()
         {
             GameManager game = Play.Started();

@@ -71,7 +71,8 @@ namespace Dravidor.HungrySnake.Game
             if ((layerMask & _bounceLayers.value) != 0)
             {
                 // The same random offset is added to this clown's direction and subtracted from a
-                // touching letter's, so the two are nudged apart.
+                // touching letter's; only the stored Direction values change, and the contact
+                // itself pushes the bodies apart.
                 Vector2 randomOffset = Random.insideUnitCircle;
                 Direction += randomOffset;
                 Direction = Direction.normalized;

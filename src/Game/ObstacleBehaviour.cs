@@ -103,17 +103,15 @@ namespace Dravidor.HungrySnake.Game
             {
                 Vector2 modifier = Random.insideUnitCircle;
                 Direction += modifier;
-                // Direction is an auto-property returning a struct copy, so Normalize here does
-                // not change the stored value.
-                Direction.Normalize();
+                Direction = Direction.normalized;
 
                 CharacterBehaviour bh = c.gameObject.GetComponent<CharacterBehaviour>();
                 if (bh != null)
                 {
-                    // The same random offset is applied in the opposite sign, so obstacle and
-                    // character are pushed apart.
+                    // The same random offset is applied in the opposite sign; only the stored
+                    // Direction values change, and the contact itself pushes the bodies apart.
                     bh.Direction -= modifier;
-                    bh.Direction.Normalize();
+                    bh.Direction = bh.Direction.normalized;
                 }
             }
         }

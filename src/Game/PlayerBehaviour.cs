@@ -52,7 +52,8 @@ namespace Dravidor.HungrySnake.Game
 
         private LinkedList<Vector2> _positions = new LinkedList<Vector2>();
 
-        private int _queueLength = 0;
+        // One until Start sizes the history, so a reset from the first OnEnable keeps its node.
+        private int _queueLength = 1;
 
         private int _boundsLayer = 0;
 
