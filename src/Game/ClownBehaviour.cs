@@ -52,7 +52,7 @@ namespace Dravidor.HungrySnake.Game
             // A random impulse of length up to 1 each physics step makes the clown wander, then
             // the clamp holds it at or below the maximum speed.
             _rigidbody.AddForce(Random.insideUnitCircle, ForceMode2D.Impulse);
-            _rigidbody.velocity = (Vector2)Vector3.ClampMagnitude(_rigidbody.velocity, _maxSpeed);
+            _rigidbody.velocity = Vector3.ClampMagnitude(_rigidbody.velocity, _maxSpeed);
         }
 
         private void OnCollisionEnter2D(Collision2D collision)

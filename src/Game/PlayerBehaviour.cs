@@ -306,7 +306,7 @@ namespace Dravidor.HungrySnake.Game
             { 
                 // Spreads segments evenly along the stored history; segment 0 takes the oldest
                 // point.
-                float t = (float)i / (float)_tail.Length;
+                float t = (float)i / _tail.Length;
                 // The offset is below Count because t is below 1, so the walk never passes the
                 // last node.
                 int offset = Mathf.FloorToInt(t * _positions.Count);
