@@ -28,7 +28,7 @@ namespace Dravidor.HungrySnake.Game {
                 GameObject[] spawnChars = new GameObject[levelChars.Length];
                 for (int i = 0; i < levelChars.Length; i++) {
                     // _numberPrefabs must hold ten prefabs ordered by digit value 0 to 9.
-                    int index = "0123456789".IndexOf(level.ToString()[i]);
+                    int index = "0123456789".IndexOf(levelChars[i]);
                     spawnChars[i] = _numberPrefabs[index];
                 }
                 float pos = 0;

@@ -191,7 +191,7 @@ namespace Dravidor.HungrySnake.Management
                 throw new UnityException("No Main Camera");
             }
 
-            _mainMusicPlayer = GetComponentInChildren<FreakLib.Music.MusicPlayer>(true);
+            _mainMusicPlayer = GetComponentInChildren<MusicPlayer>(true);
             if (_mainMusicPlayer == null)
             {
                 throw new UnityException("No MusicPlayer found as child of GameManager");

@@ -101,10 +101,10 @@ namespace Dravidor.HungrySnake.Management
             Vector2 touchPos = Input.GetTouch(0).position;
             // Assumes a camera where the screen point maps straight to the play plane; only x and
             // y are used.
-            Vector3 worldMouse = _mainCamera.ScreenToWorldPoint(touchPos);
+            Vector3 worldTouch = _mainCamera.ScreenToWorldPoint(touchPos);
 
             // Find the direction from the player to the touch position
-            Vector3 direction = worldMouse - _playerTransform.position;
+            Vector3 direction = worldTouch - _playerTransform.position;
 
             // A pointer right on the player gives a zero vector, and SetDirection then gives angle
             // 0.
